@@ -1,0 +1,4 @@
+namespace LantaRix.Common
+{
+    public delegate void BlockReadDelegate(byte[] buff, int count);
+}
