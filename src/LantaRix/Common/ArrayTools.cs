@@ -402,7 +402,7 @@ namespace LantaRix.Common
 					// A two-byte lead needs one more byte inside count; exception positions are
 					// absolute, i + offset.
 					if (i >= count - 1)
-						throw new Exception(String.Format("Invalid UTF-8 sequence. Invalid UTF-8 character 0x{0:X} at position {1}.",
+						throw new Exception(string.Format("Invalid UTF-8 sequence. Invalid UTF-8 character 0x{0:X} at position {1}.",
 							*curByte, i + offset));
 
 					c = (((*curByte & 0x1F) << 6) | (*(curByte + 1) & 0x3F));
@@ -413,7 +413,7 @@ namespace LantaRix.Common
 				else if ((*curByte & 0xF0) == 0xE0)
 				{
 					if (i >= count - 2)
-						throw new Exception(String.Format("Invalid UTF-8 sequence. Invalid UTF-8 character 0x{0:X} at position {1}.",
+						throw new Exception(string.Format("Invalid UTF-8 sequence. Invalid UTF-8 character 0x{0:X} at position {1}.",
 							*curByte, i + offset));
 
 					c = (((*curByte & 0x0F) << 12) | ((*(curByte + 1) & 0x3F) << 6) | (*(curByte + 2) & 0x3F));
@@ -424,7 +424,7 @@ namespace LantaRix.Common
 				else if ((*curByte & 0xF8) == 0xF0)
 				{
 					if (i >= count - 3)
-						throw new Exception(String.Format("Invalid UTF-8 sequence. Invalid UTF-8 character 0x{0:X} at position {1}.",
+						throw new Exception(string.Format("Invalid UTF-8 sequence. Invalid UTF-8 character 0x{0:X} at position {1}.",
 							*curByte, i + offset));
 
 					// Four-byte form: 3 bits from the lead byte and 6 from each continuation byte,
@@ -437,7 +437,7 @@ namespace LantaRix.Common
 				}
 				else
 				{
-					throw new Exception(String.Format("Invalid UTF-8 sequence. Invalid UTF-8 character 0x{0:X} at position {1}.",
+					throw new Exception(string.Format("Invalid UTF-8 sequence. Invalid UTF-8 character 0x{0:X} at position {1}.",
 						*curByte, i + offset));
 				}
 
@@ -608,7 +608,7 @@ namespace LantaRix.Common
 				else if ((*curByte & 0xE0) == 0xC0)
 				{
 					if (i >= count - 1)
-						throw new Exception(String.Format("Invalid UTF-8 sequence. Invalid UTF-8 character 0x{0:X} at position {1}.",
+						throw new Exception(string.Format("Invalid UTF-8 sequence. Invalid UTF-8 character 0x{0:X} at position {1}.",
 							*curByte, i + offset));
 
 					c = (((*curByte & 0x1F) << 6) | (*(curByte + 1) & 0x3F));
@@ -619,7 +619,7 @@ namespace LantaRix.Common
 				else if ((*curByte & 0xF0) == 0xE0)
 				{
 					if (i >= count - 2)
-						throw new Exception(String.Format("Invalid UTF-8 sequence. Invalid UTF-8 character 0x{0:X} at position {1}.",
+						throw new Exception(string.Format("Invalid UTF-8 sequence. Invalid UTF-8 character 0x{0:X} at position {1}.",
 							*curByte, i + offset));
 
 					c = (((*curByte & 0x0F) << 12) | ((*(curByte + 1) & 0x3F) << 6) | (*(curByte + 2) & 0x3F));
@@ -630,7 +630,7 @@ namespace LantaRix.Common
 				else if ((*curByte & 0xF8) == 0xF0)
 				{
 					if (i >= count - 3)
-						throw new Exception(String.Format("Invalid UTF-8 sequence. Invalid UTF-8 character 0x{0:X} at position {1}.",
+						throw new Exception(string.Format("Invalid UTF-8 sequence. Invalid UTF-8 character 0x{0:X} at position {1}.",
 							*curByte, i + offset));
 
 					c = (((*curByte & 0x07) << 18) | ((*(curByte + 1) & 0x3F) << 12) | ((*(curByte + 2) & 0x3F) << 6) |
@@ -643,7 +643,7 @@ namespace LantaRix.Common
 				{
 					// Only the bad lead byte is dropped; decoding resumes at the next byte.
 					if (!skipInvalidChars)
-						throw new Exception(String.Format("Invalid UTF-8 sequence. Invalid UTF-8 character 0x{0:X} at position {1}.",
+						throw new Exception(string.Format("Invalid UTF-8 sequence. Invalid UTF-8 character 0x{0:X} at position {1}.",
 							*curByte, i + offset));
 
 					i++;
@@ -705,7 +705,7 @@ namespace LantaRix.Common
 					else if ((*curByte & 0xE0) == 0xC0)
 					{
 						if (i >= count - 1)
-							throw new Exception(String.Format("Invalid UTF-8 sequence. Invalid UTF-8 character 0x{0:X} at position {1}.",
+							throw new Exception(string.Format("Invalid UTF-8 sequence. Invalid UTF-8 character 0x{0:X} at position {1}.",
 								*curByte, i + offset));
 
 						c = (((*curByte & 0x1F) << 6) | (*(curByte + 1) & 0x3F));
@@ -716,7 +716,7 @@ namespace LantaRix.Common
 					else if ((*curByte & 0xF0) == 0xE0)
 					{
 						if (i >= count - 2)
-							throw new Exception(String.Format("Invalid UTF-8 sequence. Invalid UTF-8 character 0x{0:X} at position {1}.",
+							throw new Exception(string.Format("Invalid UTF-8 sequence. Invalid UTF-8 character 0x{0:X} at position {1}.",
 								*curByte, i + offset));
 
 						c = (((*curByte & 0x0F) << 12) | ((*(curByte + 1) & 0x3F) << 6) | (*(curByte + 2) & 0x3F));
@@ -727,7 +727,7 @@ namespace LantaRix.Common
 					else if ((*curByte & 0xF8) == 0xF0)
 					{
 						if (i >= count - 3)
-							throw new Exception(String.Format("Invalid UTF-8 sequence. Invalid UTF-8 character 0x{0:X} at position {1}.",
+							throw new Exception(string.Format("Invalid UTF-8 sequence. Invalid UTF-8 character 0x{0:X} at position {1}.",
 								*curByte, i + offset));
 
 						c = (((*curByte & 0x07) << 18) | ((*(curByte + 1) & 0x3F) << 12) | ((*(curByte + 2) & 0x3F) << 6) |
@@ -738,7 +738,7 @@ namespace LantaRix.Common
 					}
 					else
 					{
-						throw new Exception(String.Format("Invalid UTF-8 sequence. Invalid UTF-8 character 0x{0:X} at position {1}.",
+						throw new Exception(string.Format("Invalid UTF-8 sequence. Invalid UTF-8 character 0x{0:X} at position {1}.",
 							*curByte, i + offset));
 					}
 
@@ -874,7 +874,7 @@ namespace LantaRix.Common
 		/// <summary>
 		/// Little-endian: 0x11223344 gives 44 33 22 11.
 		/// </summary>
-		public static byte[] Int32ToBytes(int value)
+		public static byte[] Int32ToBytes(this int value)
 		{
 			return new byte[]
 			{

@@ -6,7 +6,6 @@ using System.Threading;
 
 namespace LantaRix.Common
 {
-    public delegate void BlockReadDelegate(byte[] buff, int read);
 
     public static class FileTools
     {
