@@ -359,15 +359,16 @@ namespace LantaRix.Extensions
         buff = new byte[bfLen];
       }
 
-      // Reads the private int[] of BitArray through reflection. It relies on the runtime's
-      // internal field layout, and takes the first array-typed field.
+      // Reads the private backing array of BitArray (int[] on older runtimes, byte[] on newer
+      // ones) through reflection. It relies on the runtime's internal field layout, and takes
+      // the first array-typed field.
       FieldInfo[] fields = array.GetType().GetFields(CommonInfo.FlagsInspectObject);
       FieldInfo f = fields.FirstOrDefault(x => x.FieldType.IsArray);
       if (f == null)
       {
         throw new Exception("Cannot find array in the given BitArray object.");
       }
-      int[] arr = f.GetValue(array) as int[];
+      Array arr = f.GetValue(array) as Array;
       if (arr == null)
       {
         throw new Exception("Cannot find array in the given BitArray object.");

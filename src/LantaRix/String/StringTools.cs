@@ -293,7 +293,7 @@ namespace LantaRix.String
         {
             StringBuilder res = new StringBuilder(b.Length);
             for (int i = 0; i < b.Length; i++)
-                res.Append(b[i].ToString("X"));
+                res.Append(b[i].ToString("X2"));
             return res.ToString();
         }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using LantaRix.String.Segmentation;
 
 namespace CroNERC.Core.Preprocessing.SentenceSplitting
@@ -31,8 +32,8 @@ namespace CroNERC.Core.Preprocessing.SentenceSplitting
         }
 
         /// <summary>
-        /// Text after the last end position returned by the segmenter gets no SentenceInfo. Empty
-        /// input yields an empty list.
+        /// Text after the last end position returned by the segmenter becomes the last SentenceInfo
+        /// when it holds a word character. Empty input yields an empty list.
         /// </summary>
         public List<SentenceInfo> GetSentences(string text)
         {
@@ -52,6 +53,9 @@ namespace CroNERC.Core.Preprocessing.SentenceSplitting
                     returnValue.Add(new SentenceInfo() { StartPosition = sentenceEnds[i - 1], Text = text.Substring(sentenceEnds[i - 1], sentenceEnds[i] - sentenceEnds[i - 1]) });
                 }
             }
+            int last = sentenceEnds.Count == 0 ? 0 : sentenceEnds[sentenceEnds.Count - 1];
+            if (Regex.IsMatch(text.Substring(last), @"\w"))
+                returnValue.Add(new SentenceInfo() { StartPosition = last, Text = text.Substring(last) });
             return returnValue;
         }
     }
