@@ -69,9 +69,13 @@ namespace LantaRix.Data.Compression
       }
 
       data = new byte[dataLen];
-      // A single Read may return fewer bytes than asked for, and a GZipStream often does. In that
-      // case the file is reported as corrupt, not read again.
-      if (fs.Read(data, 0, dataLen) < dataLen)
+      // A single Read may return fewer bytes than asked for, and a GZipStream often does, so
+      // reading loops until the data is filled or the stream ends.
+      int totalRead = 0;
+      int readCount;
+      while (totalRead < dataLen && (readCount = fs.Read(data, totalRead, dataLen - totalRead)) > 0)
+        totalRead += readCount;
+      if (totalRead < dataLen)
       {
         fs.Close();
         throw new Exception("Dictionary " + fileName + " is corrupt.");
