@@ -67,6 +67,28 @@ namespace LantaRix.Tests
         }
 
         [Fact]
+        public void LemmatizeOptionWritesEachTokensLemmas()
+        {
+            string input = WriteInput("in.txt", "Ona je kod kuće.");
+            string output = Path.Combine(dir, "out.txt");
+
+            Assert.Equal(0, Run("-l", input, output));
+
+            Assert.Equal("Ona Ona\nje biti ona\nkod kod\nkuće kuća\n. .\n\n", File.ReadAllText(output));
+        }
+
+        [Fact]
+        public void LemmasComeBeforeThePosition()
+        {
+            string input = WriteInput("in.txt", "Danas idem.");
+            string output = Path.Combine(dir, "out.txt");
+
+            Assert.Equal(0, Run("-p", "-l", input, output));
+
+            Assert.Equal(new[] { "Danas Danas 0", "idem ići 6", ". . 10", "" }, File.ReadAllLines(output));
+        }
+
+        [Fact]
         public void DirectoryOptionWritesOneOutputFilePerInputFile()
         {
             string inDir = Directory.CreateDirectory(Path.Combine(dir, "in")).FullName;
