@@ -138,7 +138,7 @@ namespace LantaRix.Xml
               break;
             }
 
-            skipTag = tags.Contains(tagName.ToString());
+            skipTag = tags.Contains(tagName.ToString().ToLower());
             // A name split across blocks had its first part left unwritten, so it is written here
             // when the tag is kept. The part in this block is still written later from startPtr.
             if (tagNameBreakedChars > 0)
