@@ -77,10 +77,12 @@ namespace LantaRix.Data.Collections
             if (!reader.ReadToDescendant("content")) return null;
             string title = "";
             string body = "";
-            // The title is optional. "body" is then looked up as a following sibling at the
-            // reader's current level.
-            if (reader.ReadToDescendant("title")) title = reader.ReadString();
-            if (reader.ReadToNextSibling("body"))
+            // The title is optional. "body" is the first child of "content" or a following
+            // sibling of it.
+            reader.Read();
+            reader.MoveToContent();
+            if (reader.Name == "title") title = reader.ReadString();
+            if (reader.Name == "body" || reader.ReadToNextSibling("body"))
             {
                 XmlDocument bodyDoc = new XmlDocument();
                 // The body is loaded as a subtree, so nested markup collapses to plain text
@@ -206,6 +208,7 @@ namespace LantaRix.Data.Collections
                 // A document is identified by its "name" attribute, or by its 1-based position
                 // when it has none.
                 string name = (reader.MoveToAttribute("name") ? reader.Value : null);
+                reader.MoveToElement();
                 if (name == null) name = numDocs.ToString();
                 // Unless all tags are requested, the reader steps to the first child of "doc" and
                 // only the "content" element (that child or a later sibling) is scanned.
