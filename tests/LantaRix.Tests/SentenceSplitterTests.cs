@@ -13,7 +13,7 @@ namespace LantaRix.Tests
             List<SentenceInfo> sentences = new SentenceSplitter().GetSentences("Ovo je test. Drugi dio bez točke");
 
             Assert.Equal(new[] { "Ovo je test.", " Drugi dio bez točke" }, sentences.Select(s => s.Text));
-            Assert.Equal(12, sentences[1].StartPosition);
+            Assert.Equal(new[] { 0, 12 }, sentences.Select(s => s.StartPosition));
             Assert.Equal(new[] { 13, 19, 23, 27 }, sentences[1].Tokens.Select(t => t.Offset));
         }
 
