@@ -157,9 +157,8 @@ namespace LantaRix.Common
 		#region UTF8: manual conversion
 
 		/// <summary>
-		/// Encodes one char at a time, so each UTF-16 code unit is at most 3 bytes, which is why
-		/// the stack buffer is s.Length * 3; the 4-byte branch is never reached because a char
-		/// never exceeds 0xFFFF.
+		/// Encodes one code point at a time: a UTF-16 code unit takes at most 3 bytes and a
+		/// surrogate pair (two units) takes 4, which is why the stack buffer is s.Length * 3.
 		/// </summary>
 		public static unsafe byte[] UTF8GetBytes(string s)
 		{
@@ -169,9 +168,9 @@ namespace LantaRix.Common
 			byte* b = stackalloc byte[sizeInBytes];
 			int offset = 0;
 
-			foreach (char c1 in s)
+			for (int i = 0; i < s.Length; i++)
 			{
-				uint c = c1;
+				uint c = char.IsSurrogatePair(s, i) ? (uint)char.ConvertToUtf32(s, i++) : s[i];
 				if (c <= 0x7F)
 				{
 					b[offset++] = (byte)c;
