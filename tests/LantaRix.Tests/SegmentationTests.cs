@@ -104,6 +104,9 @@ namespace LantaRix.Tests
             Assert.Equal(new[] { "1:Prva rečenica.", "2: Druga rečenica.", "3:\nOstatak bez točke\n" },
                 root.Elements("s").Select(s => s.Attribute("num").Value + ":" + s.Value.Replace("\r", "")));
             Assert.Equal(new[] { "Prva rečenica.", "Druga rečenica.", "Ostatak bez točke" }, File.ReadAllLines(txt));
+
+            new SentenceSegmenter().SegmentDocumentToXml(input, xml, "s", false);
+            Assert.All(XElement.Load(xml).Elements("s"), s => Assert.Null(s.Attribute("num")));
         }
 
         [Fact]
@@ -178,6 +181,9 @@ namespace LantaRix.Tests
             Assert.Equal("1.0", root.Attribute("split-version").Value);
             Assert.Equal(new[] { "1:Prva rečenica.", "2: Druga.", "3:Ostatak\n" },
                 root.Elements("s").Select(s => s.Attribute("num").Value + ":" + s.Value.Replace("\r", "")));
+
+            new SentenceSegmenterChars().SegmentDocument(input, output, "s", "1.0", false);
+            Assert.All(XElement.Load(output).Elements("s"), s => Assert.Null(s.Attribute("num")));
         }
     }
 }

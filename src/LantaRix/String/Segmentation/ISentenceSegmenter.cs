@@ -50,7 +50,8 @@ namespace LantaRix.String.Segmentation
             {
                 string s = text.Substring(pos, endPoint.EndPointPosition - pos);
                 writer.WriteStartElement(sentenceTag);
-                writer.WriteAttributeString("num", SentenceCount.ToString());
+                if (enumerateSentences)
+                    writer.WriteAttributeString("num", SentenceCount.ToString());
                 writer.WriteString(Xml.XLantaRix.RemoveInvalidXmlChars(s));
                 writer.WriteEndElement();
                 pos = endPoint.EndPointPosition;
@@ -69,7 +70,8 @@ namespace LantaRix.String.Segmentation
                 {
                     SentenceCount++;
                     writer.WriteStartElement(sentenceTag);
-                    writer.WriteAttributeString("num", SentenceCount.ToString());
+                    if (enumerateSentences)
+                        writer.WriteAttributeString("num", SentenceCount.ToString());
                     writer.WriteString(s);
                     writer.WriteEndElement();
                 }

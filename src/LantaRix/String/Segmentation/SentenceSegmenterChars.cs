@@ -171,7 +171,8 @@ namespace LantaRix.String.Segmentation
                 if (endpoint > lastBoundry && printableCharMatch.Match(content).Success)
                 {
                     writer.WriteStartElement(sentenceTag);
-                    writer.WriteAttributeString("num", SentenceCount.ToString());
+                    if (enumerateSentences)
+                        writer.WriteAttributeString("num", SentenceCount.ToString());
                     // Ovdje je writer.WriteString() da bi se napravio escape;
                     writer.WriteString(XLantaRix.RemoveInvalidXmlChars(content));
                     writer.WriteEndElement();
