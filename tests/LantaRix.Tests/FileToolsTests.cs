@@ -10,15 +10,8 @@ using Xunit;
 
 namespace LantaRix.Tests
 {
-    public class FileToolsTests : IDisposable
+    public class FileToolsTests : TempDirectoryTests
     {
-        private readonly string dir = Directory.CreateTempSubdirectory("filetools").FullName;
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
-
         [StructLayout(LayoutKind.Sequential)]
         private struct Pair
         {
@@ -36,7 +29,7 @@ namespace LantaRix.Tests
         public void SplitFilesInDirectoryMovesFilesIntoNumberedDirectories()
         {
             for (int i = 0; i < 5; i++)
-                File.WriteAllText(Path.Combine(dir, "f" + i + ".txt"), "x");
+                WriteFile("f" + i + ".txt", "x");
 
             FileTools.SplitFilesInDirectory(dir, 2);
 
@@ -68,8 +61,7 @@ namespace LantaRix.Tests
         [Fact]
         public void BreakFileOnDelimitersCutsAtTheDelimiter()
         {
-            string file = Path.Combine(dir, "lines.txt");
-            File.WriteAllText(file, "aaa\nbb\ncccc\nd");
+            string file = WriteFile("lines.txt", "aaa\nbb\ncccc\nd");
 
             using (FileStream fs = File.OpenRead(file))
                 Assert.Equal(new long[] { 3, 6, 11, 13 }, FileTools.BreakFileOnDelimiters(fs, 2, (byte)'\n'));
@@ -102,8 +94,7 @@ namespace LantaRix.Tests
         [Fact]
         public void ReadStringAppendsDecodedText()
         {
-            string file = Path.Combine(dir, "text.txt");
-            File.WriteAllText(file, "čaša žute vode", new UTF8Encoding(false));
+            string file = WriteFile("text.txt", "čaša žute vode");
             StringBuilder sb = new StringBuilder(">");
 
             using (FileStream fs = File.OpenRead(file))

@@ -15,17 +15,10 @@ namespace LantaRix.Tests
     /// 82 word forms, 35 lemmas.
     /// </summary>
     [Collection(CurrentDirectory.Name)]
-    public class LemmatizationTests : IDisposable
+    public class LemmatizationTests : TempDirectoryTests
     {
         private static readonly string DictionaryPath =
             Path.Combine(AppContext.BaseDirectory, "LantaRix", "String", "Lemmatization", "dict2.fsa.gz");
-
-        private readonly string dir = Directory.CreateTempSubdirectory("lemmatization").FullName;
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
 
         [Fact]
         public void CroLemmatizerFindsLemmasTagsEndingsAndStems()
@@ -79,9 +72,7 @@ namespace LantaRix.Tests
         public void FillWordDataMarksStopwordsAndUnknownWords()
         {
             FSALemmatization lemmatizer = new FSALemmatization(DictionaryPath);
-            string stopwords = Path.Combine(dir, "stop.txt");
-            File.WriteAllLines(stopwords, new[] { "i ; veznik", "", "da" });
-            lemmatizer.LoadStopwords(stopwords);
+            lemmatizer.LoadStopwords(WriteFile("stop.txt", "i ; veznik\n\nda\n"));
 
             ILemmatization.WordData stop = lemmatizer.FillWordData("i");
             Assert.Equal(ILemmatization.WordType.Stopword, stop.Type);

@@ -9,15 +9,8 @@ namespace LantaRix.Tests
     /// Runs the built program as a child process from the tests' output folder, where the
     /// program and its data files are copied.
     /// </summary>
-    public class ProgramTests : IDisposable
+    public class ProgramTests : TempDirectoryTests
     {
-        private readonly string dir = Directory.CreateTempSubdirectory("preprocessinghr").FullName;
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
-
         private static int Run(params string[] args)
         {
             ProcessStartInfo start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
@@ -36,17 +29,10 @@ namespace LantaRix.Tests
             }
         }
 
-        private string WriteInput(string name, string text)
-        {
-            string path = Path.Combine(dir, name);
-            File.WriteAllText(path, text);
-            return path;
-        }
-
         [Fact]
         public void WritesTokensOneALineAndABlankLineAfterEachSentence()
         {
-            string input = WriteInput("in.txt", "Ovo je prva rečenica. Ovo je druga.");
+            string input = WriteFile("in.txt", "Ovo je prva rečenica. Ovo je druga.");
             string output = Path.Combine(dir, "out.txt");
 
             Assert.Equal(0, Run(input, output));
@@ -57,7 +43,7 @@ namespace LantaRix.Tests
         [Fact]
         public void PositionsAreOffsetsIntoTheWholeText()
         {
-            string input = WriteInput("in.txt", "Prva rečenica. Druga ide dalje.");
+            string input = WriteFile("in.txt", "Prva rečenica. Druga ide dalje.");
             string output = Path.Combine(dir, "out.txt");
 
             Assert.Equal(0, Run("-p", input, output));
@@ -69,7 +55,7 @@ namespace LantaRix.Tests
         [Fact]
         public void LemmatizeOptionWritesEachTokensLemmas()
         {
-            string input = WriteInput("in.txt", "Ona je kod kuće.");
+            string input = WriteFile("in.txt", "Ona je kod kuće.");
             string output = Path.Combine(dir, "out.txt");
 
             Assert.Equal(0, Run("-l", input, output));
@@ -80,7 +66,7 @@ namespace LantaRix.Tests
         [Fact]
         public void LemmasComeBeforeThePosition()
         {
-            string input = WriteInput("in.txt", "Danas idem.");
+            string input = WriteFile("in.txt", "Danas idem.");
             string output = Path.Combine(dir, "out.txt");
 
             Assert.Equal(0, Run("-p", "-l", input, output));
@@ -93,8 +79,8 @@ namespace LantaRix.Tests
         {
             string inDir = Directory.CreateDirectory(Path.Combine(dir, "in")).FullName;
             string outDir = Directory.CreateDirectory(Path.Combine(dir, "out")).FullName;
-            File.WriteAllText(Path.Combine(inDir, "a.txt"), "Prvi tekst.");
-            File.WriteAllText(Path.Combine(inDir, "b.txt"), "Drugi tekst.");
+            WriteFile(Path.Combine("in", "a.txt"), "Prvi tekst.");
+            WriteFile(Path.Combine("in", "b.txt"), "Drugi tekst.");
 
             Assert.Equal(0, Run("-d", inDir, outDir));
 

@@ -9,22 +9,8 @@ using Xunit;
 
 namespace LantaRix.Tests
 {
-    public class SegmentationTests : IDisposable
+    public class SegmentationTests : TempDirectoryTests
     {
-        private readonly string dir = Directory.CreateTempSubdirectory("segmentation").FullName;
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
-
-        private string WriteFile(string name, params string[] lines)
-        {
-            string path = Path.Combine(dir, name);
-            File.WriteAllLines(path, lines);
-            return path;
-        }
-
         private static List<string> Sentences(string text, List<int> ends)
         {
             List<string> result = new List<string>();
@@ -53,7 +39,7 @@ namespace LantaRix.Tests
             Assert.Equal(new[] { "Kupi voće, npr.", "Jabuke.", "Dr.", "Horvat je došao 5. Svibnja.", "I. G. Kovačić piše." },
                 Sentences(text, segmenter.SegmentText(text)));
 
-            segmenter.SetAbbreviationList(WriteFile("abbr.txt", "npr.", "dr."), true);
+            segmenter.SetAbbreviationList(WriteFile("abbr.txt", "npr.\ndr.\n"), true);
 
             Assert.Equal(new[] { "Kupi voće, npr. Jabuke.", "Dr. Horvat je došao 5. Svibnja.", "I. G. Kovačić piše." },
                 Sentences(text, segmenter.SegmentText(text)));
@@ -92,7 +78,7 @@ namespace LantaRix.Tests
         [Fact]
         public void SegmentDocumentWritesTheSentencesOfAFile()
         {
-            string input = WriteFile("in.txt", "Prva rečenica. Druga rečenica.", "Ostatak bez točke");
+            string input = WriteFile("in.txt", "Prva rečenica. Druga rečenica.\nOstatak bez točke\n");
             string xml = Path.Combine(dir, "out.xml");
             string txt = Path.Combine(dir, "out.txt");
 
@@ -165,14 +151,14 @@ namespace LantaRix.Tests
             SentenceSegmenterChars segmenter = new SentenceSegmenterChars();
             Assert.Equal(new[] { 30, 49, 54, 59, 75 }, segmenter.SegmentText(text));
 
-            segmenter.SetAbbreviationList(WriteFile("abbr.txt", "npr."), true);
+            segmenter.SetAbbreviationList(WriteFile("abbr.txt", "npr.\n"), true);
             Assert.Equal(new[] { 30, 49, 59, 75 }, segmenter.SegmentText(text));
         }
 
         [Fact]
         public void SentenceSegmenterCharsWritesADocument()
         {
-            string input = WriteFile("in.txt", "Prva rečenica. Druga.", "Ostatak");
+            string input = WriteFile("in.txt", "Prva rečenica. Druga.\nOstatak\n");
             string output = Path.Combine(dir, "out.xml");
 
             new SentenceSegmenterChars().SegmentDocument(input, output, "s", "1.0", true);

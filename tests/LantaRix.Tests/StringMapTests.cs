@@ -7,15 +7,8 @@ using Xunit;
 
 namespace LantaRix.Tests
 {
-    public class StringMapTests : IDisposable
+    public class StringMapTests : TempDirectoryTests
     {
-        private readonly string dir = Directory.CreateTempSubdirectory("stringmap").FullName;
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
-
         [Fact]
         public void IdsFollowTheOrderOfAdding()
         {

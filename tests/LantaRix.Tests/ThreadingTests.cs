@@ -11,7 +11,7 @@ using Xunit;
 
 namespace LantaRix.Tests
 {
-    public class ThreadingTests
+    public class ThreadingTests : TempDirectoryTests
     {
         [Fact]
         public void EveryTaskRunsWithItsWorkersData()
@@ -57,21 +57,13 @@ namespace LantaRix.Tests
         [Fact]
         public void CountTokensInFileMatchesTheTokenizerOnAMultiBlockFile()
         {
-            string file = Path.GetTempFileName();
-            try
-            {
-                StringBuilder text = new StringBuilder();
-                for (int i = 0; i < 100000; i++)
-                    text.Append("Red broj ").Append(i).Append(": čaša, www.fer.hr i 3,14 kn...\n");
-                File.WriteAllText(file, text.ToString());
-                Assert.True(new FileInfo(file).Length > 2 * 2 * 1024 * 1024);
+            StringBuilder text = new StringBuilder();
+            for (int i = 0; i < 100000; i++)
+                text.Append("Red broj ").Append(i).Append(": čaša, www.fer.hr i 3,14 kn...\n");
+            string file = WriteFile("big.txt", text.ToString());
+            Assert.True(new FileInfo(file).Length > 2 * 2 * 1024 * 1024);
 
-                Assert.Equal(new TokenizerFast().CountTokens(text.ToString()), StringTools.CountTokensInFile(file));
-            }
-            finally
-            {
-                File.Delete(file);
-            }
+            Assert.Equal(new TokenizerFast().CountTokens(text.ToString()), StringTools.CountTokensInFile(file));
         }
 
         [Fact]

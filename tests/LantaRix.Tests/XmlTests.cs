@@ -10,27 +10,13 @@ using Xunit;
 
 namespace LantaRix.Tests
 {
-    public class XmlTests : IDisposable
+    public class XmlTests : TempDirectoryTests
     {
         private const string SetXml =
             "<documentSet name=\"test\">" +
             "<doc name=\"prvi\"><content>\n  <title>Naslov</title>\n  <body><p>Prva rečenica. Druga <i>rečenica</i>.</p></body></content></doc>" +
             "<doc name=\"drugi\"><content><body><p>Treća &amp; zadnja.</p><table/></body></content></doc>" +
             "</documentSet>";
-
-        private readonly string dir = Directory.CreateTempSubdirectory("xml").FullName;
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
-
-        private string WriteFile(string name, string text)
-        {
-            string path = Path.Combine(dir, name);
-            File.WriteAllText(path, text);
-            return path;
-        }
 
         [Fact]
         public void XmlSentenceSegmenterTagsSentencesInXmlOutput()
