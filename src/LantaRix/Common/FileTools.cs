@@ -6,7 +6,6 @@ using System.Threading;
 
 namespace LantaRix.Common
 {
-
     public static class FileTools
     {
         /// <summary>
