@@ -54,8 +54,9 @@ namespace CroNERC.Core.Preprocessing.SentenceSplitting
                 }
             }
             int last = sentenceEnds.Count == 0 ? 0 : sentenceEnds[sentenceEnds.Count - 1];
-            if (Regex.IsMatch(text.Substring(last), @"\w"))
-                returnValue.Add(new SentenceInfo() { StartPosition = last, Text = text.Substring(last) });
+            string rest = text.Substring(last);
+            if (Regex.IsMatch(rest, @"\w"))
+                returnValue.Add(new SentenceInfo() { StartPosition = last, Text = rest });
             return returnValue;
         }
     }
