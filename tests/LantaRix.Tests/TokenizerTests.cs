@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using CroNERC.Core.Preprocessing.Tokenization;
 using LantaRix.String.Tokenization;
 using NLPCommonCode.LantaRix.String.Tokenization;
