@@ -43,6 +43,30 @@ namespace LantaRix.Tests
         }
 
         [Fact]
+        public void DecodingUpToANullReturnsAnAbsolutePosition()
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes("xxčab\0c");
+            StringBuilder sb = new StringBuilder();
+
+            Assert.Equal(6, ArrayTools.UTF8AppendStringWhileNotNull(bytes, 2, 5, sb));
+            Assert.Equal(6, ArrayTools.UTF8AppendStringWhileNotNull(bytes, 2, 4, sb));
+            Assert.Equal(5, ArrayTools.UTF8AppendStringWhileNotNullOrInvalid(bytes, 2, 3, sb));
+            Assert.Equal("čabčabča", sb.ToString());
+        }
+
+        [Fact]
+        public void CopyFromCopiesValueAndReferenceArrays()
+        {
+            Assert.Equal(new[] { 1, 2, 3 }, ArrayTools.CopyFrom(new[] { 1, 2, 3, 4 }, 3));
+            Assert.Equal(new[] { 3, 4 }, ArrayTools.CopyFrom(new[] { 1, 2, 3, 4 }, 2, 2));
+            Assert.Equal(new[] { "b", "c" }, ArrayTools.CopyFrom(new[] { "a", "b", "c" }, 1, 2));
+            Assert.Equal(new[] { "a", "b" }, ArrayTools.CopyFrom(new[] { "a", "b", "c" }, 2));
+            Assert.Equal("abcd", new string(ArrayTools.CopyFrom("abcd".ToCharArray())));
+            Assert.Equal(new[] { false, true }, ArrayTools.CopyFrom(new[] { true, false, true }, 1, 2));
+            Assert.Equal(new[] { new KeyValuePair<int, int>(1, 2) }, ArrayTools.CopyFrom(new[] { new KeyValuePair<int, int>(1, 2) }));
+        }
+
+        [Fact]
         public void NumbersToBytesAndBack()
         {
             Assert.Equal(new byte[] { 0x44, 0x33, 0x22, 0x11 }, ArrayTools.Int32ToBytes(0x11223344));

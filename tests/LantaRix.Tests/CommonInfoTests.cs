@@ -12,8 +12,8 @@ using Xunit;
 namespace LantaRix.Tests
 {
     /// <summary>
-    /// The jobs that rest on CommonInfo: resource files, reflection over private fields, type
-    /// walks and size estimates.
+    /// The jobs that rest on CommonInfo: resource files, reflection over private fields and size
+    /// estimates.
     /// </summary>
     [Collection(CurrentDirectory.Name)]
     public class CommonInfoTests
@@ -85,15 +85,6 @@ namespace LantaRix.Tests
             bits.GetBytes(ref buff);
 
             Assert.Equal(new byte[] { 0x01, 0x12 }, buff);
-        }
-
-        [Fact]
-        public void CopyFromCopiesValueAndReferenceArrays()
-        {
-            Assert.Equal(new[] { 1, 2, 3 }, ArrayTools.CopyFrom(new[] { 1, 2, 3, 4 }, 3));
-            Assert.Equal(new[] { 3, 4 }, ArrayTools.CopyFrom(new[] { 1, 2, 3, 4 }, 2, 2));
-            Assert.Equal(new[] { "b", "c" }, ArrayTools.CopyFrom(new[] { "a", "b", "c" }, 1, 2));
-            Assert.Equal(new[] { "a", "b" }, ArrayTools.CopyFrom(new[] { "a", "b", "c" }, 2));
         }
     }
 }

@@ -88,6 +88,8 @@ namespace LantaRix.Tests
             byte[] rest = new byte[2];
             Assert.Equal(2, stream.Read(rest));
             Assert.Equal(new byte[] { 1, 2 }, rest);
+            Assert.Throws<EndOfStreamException>(() => new MemoryStream(new byte[] { 1, 0 }).Read<int>());
+            Assert.Throws<EndOfStreamException>(() => new MemoryStream(new byte[] { 1, 0 }).ReadInt32());
         }
 
         [Fact]

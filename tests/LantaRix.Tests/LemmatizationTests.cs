@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Text;
+using LantaRix.Common;
 using LantaRix.Data.Compression;
 using LantaRix.String.Lemmatization;
 using NLPCommonCode.LantaRix.String.Lemmatization;
@@ -117,6 +119,27 @@ namespace LantaRix.Tests
             Assert.Equal(180, lines.Distinct().Count());
             Assert.Contains("je>AACbiti Vaip3s", lines);
             Assert.Contains("kuća<AABom Ncfsi", lines);
+        }
+
+        [Fact]
+        public unsafe void UnsafeDictionaryWalksKeepTheGivenPrefix()
+        {
+            FSADictionaryUnsafe dictionary = new FSADictionaryUnsafe(DictionaryPath);
+            byte[] stem = Encoding.UTF8.GetBytes("gra");
+            byte[] prefix = Encoding.UTF8.GetBytes("grad>");
+            List<string> words = new List<string>();
+            FSADictionaryUnsafe.ProcessFinalTransitionDelegate add = (data, count) =>
+            {
+                words.Add(ArrayTools.UTF8GetString(data, 0, count));
+                return true;
+            };
+
+            dictionary.ProcessToTransition(dictionary.FollowPath(dictionary.InitialTransitionPtr, stem), (byte)'>', stem, 3, add);
+            Assert.Equal(new[] { "grad", "grada", "gradom", "gradu" }, words);
+
+            words.Clear();
+            dictionary.ProcessToFinalTransitions(dictionary.FollowPath(dictionary.InitialTransitionPtr, prefix), prefix, 5, add);
+            Assert.Equal(new[] { "grad>AAA Ncmsn" }, words);
         }
 
         private string WriteGzip(byte[] content)

@@ -1,9 +1,11 @@
+using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using LantaRix.String;
 using LantaRix.String.Tokenization;
 using LantaRix.Threading;
@@ -11,6 +13,7 @@ using Xunit;
 
 namespace LantaRix.Tests
 {
+    [Collection(CurrentDirectory.Name)]
     public class ThreadingTests : TempDirectoryTests
     {
         [Fact]
@@ -52,6 +55,50 @@ namespace LantaRix.Tests
             queue.WaitAndFinish();
 
             Assert.Equal(new[] { "hitno", "prvi", "zadnji" }, order);
+        }
+
+        [Fact]
+        public void ATaskThatThrowsIsLoggedAndTheWorkerGoesOn()
+        {
+            WorkQueue queue = new WorkQueue(1);
+            bool ran = false;
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = dir;
+            try
+            {
+                Task run = Task.Run(() =>
+                {
+                    queue.EnqueueTask((task, data) => throw new InvalidOperationException("neuspjeh"), null, true);
+                    queue.EnqueueTask((task, data) => ran = true, null);
+                    queue.WaitAndFinish();
+                });
+
+                Assert.True(run.Wait(10000));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = cwd;
+            }
+            Assert.True(ran);
+            Assert.Equal(1, queue.Counter.ErrorCount);
+            Assert.Contains("neuspjeh", File.ReadAllText(Path.Combine(dir, "WorkQueue-errors.txt")));
+        }
+
+        [Fact]
+        public void TasksRunAfterAWorkerIsRemoved()
+        {
+            WorkQueue queue = new WorkQueue(2);
+            queue.DecreaseMaxThreads(1);
+            int ran = 0;
+
+            Task run = Task.Run(() =>
+            {
+                for (int i = 0; i < 20; i++)
+                    queue.EnqueueTask((task, data) => ++ran > 0, null, true);
+            });
+
+            Assert.True(run.Wait(10000));
+            Assert.Equal(20, ran);
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Runtime.InteropServices;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace LantaRix.Common
 {
@@ -88,11 +89,11 @@ namespace LantaRix.Common
         {
             T[] ret = new T[count];
 
-            // BlockCopy takes a byte length, so the element count is scaled by the marshalled
-            // size; types holding references take the element-by-element loop.
-            if (typeof(T).IsValueType && CommonInfo.TypeContainsOnlyValueTypes(typeof(T)))
+            // BlockCopy takes only arrays of primitives and a byte length, so the element count is
+            // scaled by the managed size; other types take the element-by-element loop.
+            if (typeof(T).IsPrimitive)
             {
-                int elementSize = Marshal.SizeOf(typeof(T));
+                int elementSize = Unsafe.SizeOf<T>();
                 Buffer.BlockCopy(b, 0, ret, 0, count * elementSize);
             }
             else
@@ -108,11 +109,11 @@ namespace LantaRix.Common
         {
             T[] ret = new T[count];
 
-            if (typeof(T).IsValueType && CommonInfo.TypeContainsOnlyPrimitives(typeof(T)))
+            if (typeof(T).IsPrimitive)
             {
-                int elementSize = Marshal.SizeOf(typeof(T));
+                int elementSize = Unsafe.SizeOf<T>();
                 // Both the source offset and the length are scaled to bytes, e.g. start 3 and
-                // count 2 of a 4-byte struct copy bytes 12 to 19.
+                // count 2 of an int array copy bytes 12 to 19.
                 Buffer.BlockCopy(b, start * elementSize, ret, 0, count * elementSize);
             }
             else
@@ -757,7 +758,7 @@ namespace LantaRix.Common
 					#endregion
 				}
 
-				return (int)(curByte - (p + offset));
+				return (int)(curByte - p);
 			}
 		}
 
@@ -837,7 +838,7 @@ namespace LantaRix.Common
 					#endregion
 				}
 
-				return (int)(curByte - (p + offset));
+				return (int)(curByte - p);
 			}
 		}
 

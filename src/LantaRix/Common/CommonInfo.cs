@@ -56,41 +56,6 @@ namespace LantaRix.Common
         }
 
         /// <summary>
-        /// True when the type is primitive, or a value type whose instance fields all are value
-        /// types of the same kind.
-        /// </summary>
-        public static bool TypeContainsOnlyValueTypes(Type type)
-        {
-            return ContainsOnly(type, false);
-        }
-
-        /// <summary>
-        /// True when the type is primitive, or a value type whose instance fields, followed down
-        /// through nested structs, all end in primitive types.
-        /// </summary>
-        public static bool TypeContainsOnlyPrimitives(Type type)
-        {
-            return ContainsOnly(type, true);
-        }
-
-        private static bool ContainsOnly(Type type, bool primitiveLeaves)
-        {
-            // A primitive ends the walk: System.Int32 holds a field of its own type.
-            if (type.IsPrimitive)
-                return true;
-            if (!type.IsValueType)
-                return false;
-
-            FieldInfo[] fields = type.GetFields(FlagsInspectObject);
-            if (primitiveLeaves && fields.Length == 0)
-                return false;
-            foreach (FieldInfo f in fields)
-                if (!ContainsOnly(f.FieldType, primitiveLeaves))
-                    return false;
-            return true;
-        }
-
-        /// <summary>
         /// Estimates the bytes that the object itself takes: its header and the instance fields
         /// of its type and base types, references counted by pointer size. Objects that the
         /// fields refer to are not counted.

@@ -66,8 +66,9 @@ namespace LantaRix.Extensions
 
         private static T ReadInternal<T>(Stream stream, byte[] buff, int typeSize)
         {
-            // The read count is ignored; a short read leaves stale buffer bytes in the result.
-            stream.Read(buff, 0, typeSize);
+            // Reads until typeSize bytes are in; a stream that ends first throws
+            // EndOfStreamException.
+            stream.ReadExactly(buff, 0, typeSize);
 
             // Pinning keeps the buffer fixed while its address is used for marshalling.
             GCHandle gch = GCHandle.Alloc(buff, GCHandleType.Pinned);
@@ -111,40 +112,40 @@ namespace LantaRix.Extensions
         public static int ReadInt32(this Stream stream)
         {
             byte[] buff = new byte[4];
-            stream.Read(buff, 0, buff.Length);
+            stream.ReadExactly(buff, 0, buff.Length);
             return ArrayTools.GetInt32(buff);
         }
 
         public static int ReadInt32(this Stream stream, byte[] buff)
         {
             // The caller's buffer must be at least 4 bytes long.
-            stream.Read(buff, 0, 4);
+            stream.ReadExactly(buff, 0, 4);
             return ArrayTools.GetInt32(buff);
         }
 
         public static long ReadInt64(this Stream stream)
         {
             byte[] buff = new byte[sizeof(long)];
-            stream.Read(buff, 0, buff.Length);
+            stream.ReadExactly(buff, 0, buff.Length);
             return ArrayTools.GetInt64(buff);
         }
 
         public static long ReadInt64(this Stream stream, byte[] buff)
         {
-            stream.Read(buff, 0, sizeof(long));
+            stream.ReadExactly(buff, 0, sizeof(long));
             return ArrayTools.GetInt64(buff);
         }
 
         public static float ReadFloat(this Stream stream)
         {
             byte[] buff = new byte[sizeof(float)];
-            stream.Read(buff, 0, buff.Length);
+            stream.ReadExactly(buff, 0, buff.Length);
             return ArrayTools.GetFloat(buff);
         }
 
         public static float ReadFloat(this Stream stream, byte[] buff)
         {
-            stream.Read(buff, 0, sizeof(float));
+            stream.ReadExactly(buff, 0, sizeof(float));
             return ArrayTools.GetFloat(buff);
         }
 

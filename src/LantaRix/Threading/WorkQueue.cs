@@ -307,68 +307,77 @@ namespace LantaRix.Threading
                 bool result;
                 string msg;
 
-                try
+                this.workQuqueData.ChangeThreadsActive(true);
+
+                while (!this.stop)
                 {
-                    this.workQuqueData.ChangeThreadsActive(true);
+                    this.workQuqueData.SemaphoreQueueItems.WaitOne();
 
-                    while (!this.stop)
+                    // Re-checked after waking, because stopping is signalled by setting the flag
+                    // and then releasing the semaphore. A stopped worker hands the permit back, so
+                    // that a task's permit reaches a worker that still runs.
+                    if (this.stop)
                     {
-                        this.workQuqueData.SemaphoreQueueItems.WaitOne();
+                        this.workQuqueData.SemaphoreQueueItems.Release();
+                        break;
+                    }
 
-                        // Re-checked after waking, because stopping is signalled by setting the
-                        // flag and then releasing the semaphore.
-                        if (this.stop) break;
-
-                        workQueueTask = null;
-                        lock (this.workQuqueData.QueueItems)
+                    workQueueTask = null;
+                    lock (this.workQuqueData.QueueItems)
+                    {
+                        // A permit can come with no item, such as the releases made when
+                        // stopping. The worker then loops back.
+                        if (this.workQuqueData.QueueItems.Count > 0)
                         {
-                            // A permit can come with no item, such as the releases made when
-                            // stopping. The worker then loops back.
-                            if (this.workQuqueData.QueueItems.Count > 0)
-                            {
-                                workQueueTask = this.workQuqueData.QueueItems.First.Value;
-                                this.workQuqueData.QueueItems.RemoveFirst();
-                            }
-                        }
-
-                        if (workQueueTask != null)
-                        {
+                            workQueueTask = this.workQuqueData.QueueItems.First.Value;
+                            this.workQuqueData.QueueItems.RemoveFirst();
+                            // Counted as running under the same lock, so Wait never sees the task
+                            // neither queued nor running.
                             this.workQuqueData.ChangeThreadsRunning(true);
-
-                            // An exception from the task ends this worker thread after it is
-                            // logged.
-                            result = workQueueTask.TaskDelegate(workQueueTask.TaskParameters, this.workQuqueData.ThreadData);
-                            if (workQueueTask.TaskDone != null)
-                                workQueueTask.TaskDone.Set();
-
-                            this.workQuqueData.Counter.IncCounter(!result);
-
-                            this.workQuqueData.ChangeThreadsRunning(false);
                         }
                     }
 
-                    this.workQuqueData.ChangeThreadsActive(false);
-                }
-                catch (Exception ex)
-                {
-                    // Serializes error output from several workers so messages do not interleave.
-                    lock (this.workQuqueData.Counter)
+                    if (workQueueTask != null)
                     {
-                        msg = StringTools.FormatErrorMessage(string.Format("Error in worker thread {0}\r\nTime: {1}", Thread.CurrentThread.Name, DateTime.Now), ex, true);
-                        msg += new string('-', 20);
-                        Console.Error.WriteLine(msg);
-
+                        // An exception from the task is logged and counts as an error; the worker
+                        // goes on with the next task.
                         try
                         {
-                            // The relative path resolves against the current directory. Write
-                            // failures are ignored so that logging cannot throw out of the thread.
-                            System.IO.File.AppendAllText("WorkQueue-errors.txt", msg);
+                            result = workQueueTask.TaskDelegate(workQueueTask.TaskParameters, this.workQuqueData.ThreadData);
                         }
-                        catch
+                        catch (Exception ex)
                         {
+                            result = false;
+                            // Serializes error output from several workers so messages do not
+                            // interleave.
+                            lock (this.workQuqueData.Counter)
+                            {
+                                msg = StringTools.FormatErrorMessage(string.Format("Error in worker thread {0}\r\nTime: {1}", Thread.CurrentThread.Name, DateTime.Now), ex, true);
+                                msg += new string('-', 20);
+                                Console.Error.WriteLine(msg);
+
+                                try
+                                {
+                                    // The relative path resolves against the current
+                                    // directory. Write failures are ignored so that logging
+                                    // cannot throw out of the thread.
+                                    System.IO.File.AppendAllText("WorkQueue-errors.txt", msg);
+                                }
+                                catch
+                                {
+                                }
+                            }
                         }
+                        if (workQueueTask.TaskDone != null)
+                            workQueueTask.TaskDone.Set();
+
+                        this.workQuqueData.Counter.IncCounter(!result);
+
+                        this.workQuqueData.ChangeThreadsRunning(false);
                     }
                 }
+
+                this.workQuqueData.ChangeThreadsActive(false);
             }
         }
     }

@@ -365,13 +365,12 @@ namespace LantaRix.Data.Compression
       byte* dataPtr = data;
       byte** stack = stackalloc byte*[MaxDepth];
       byte** stackPtr = stack;
-      // The prefix is copied in, but dataPtr still starts at data, so the first saved character
-      // overwrites previousData[0].
+      // The prefix is copied in, and the walked characters are saved after it.
       if (previousData != null && previousDataCount > 0)
       {
         for (int i = 0; i < previousDataCount; i++)
         {
-          data[i] = previousData[i];
+          *dataPtr++ = previousData[i];
         }
       }
       *stackPtr++ = transitionPtr;
@@ -439,7 +438,7 @@ namespace LantaRix.Data.Compression
       {
         for (int i = 0; i < previousDataCount; i++)
         {
-          data[i] = previousData[i];
+          *dataPtr++ = previousData[i];
         }
       }
       *stackPtr++ = transitionPtr;
@@ -513,7 +512,7 @@ namespace LantaRix.Data.Compression
       {
         for (int i = 0; i < previousDataCount; i++)
         {
-          data[i] = previousData[i];
+          *dataPtr++ = previousData[i];
         }
       }
       *stackPtr++ = transitionPtr;
