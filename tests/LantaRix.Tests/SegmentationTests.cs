@@ -105,6 +105,8 @@ namespace LantaRix.Tests
 
             Assert.Equal(1, differ);
             Assert.Equal(new[] { "Kraj.|Drukčiji kraj." }, seen);
+            using (File.Open(first, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            using (File.Open(second, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
         }
 
         [Fact]
@@ -169,6 +171,9 @@ namespace LantaRix.Tests
 
             new SentenceSegmenterChars().SegmentDocument(input, output, "s", "1.0", false);
             Assert.All(XElement.Load(output).Elements("s"), s => Assert.Null(s.Attribute("num")));
+
+            new SentenceSegmenterChars().SegmentDocument(WriteFile("control.txt", "Prva. Ostatak\u0001"), output, "s", "1.0", false);
+            Assert.Equal(new[] { "Prva.", " Ostatak" }, XElement.Load(output).Elements("s").Select(s => s.Value));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using LantaRix.Data.Serialization;
 using LantaRix.String.Dictionary;
 using LantaRix.String.Lemmatization;
@@ -42,6 +43,22 @@ namespace LantaRix.Tests
 
             Assert.Equal(0, ignoreCase.GetWordID("KUĆA"));
             Assert.Equal(1, matchCase.GetWordID("KUĆA"));
+
+            MemoryStream stream = new MemoryStream();
+            ignoreCase.SaveData(stream);
+            stream.Position = 0;
+            StringMapStrings loaded = new StringMapStrings(true);
+            loaded.LoadData(stream);
+            Assert.Equal(0, loaded.GetWordID("kuća"));
+
+            stream = new MemoryStream();
+#pragma warning disable SYSLIB0011
+            new BinaryFormatter().Serialize(stream, ignoreCase);
+            stream.Position = 0;
+            StringMapStrings copy = (StringMapStrings)new BinaryFormatter().Deserialize(stream);
+#pragma warning restore SYSLIB0011
+            Assert.True(copy.IsIgnoreCase);
+            Assert.Equal(0, copy.GetWordID("kuća"));
         }
 
         [Fact]
@@ -101,6 +118,8 @@ namespace LantaRix.Tests
             Assert.Equal("locative", MSDInfoHr.GetCase("Afpfsl"));
             Assert.Null(MSDInfoHr.GetCase("Vmip3s"));
             Assert.Null(MSDInfoHr.GetCase("Ncf"));
+            Assert.Null(MSDInfoHr.GetCase("Ynmsv"));
+            Assert.Null(MSDInfoHr.GetCase("Ncms-"));
             Assert.True(MSDInfoHr.IsNominative("Ncmsn"));
             Assert.True(MSDInfoHr.IsNominative("Afpmsnn"));
             Assert.False(MSDInfoHr.IsNominative("Ncmsg"));

@@ -65,6 +65,7 @@ namespace LantaRix.Tests
 
             Assert.StartsWith("Greška\r\n\r\nError message:\r\nvanjska\r\n\r\nInner exception message:\r\nunutarnja\r\n\r\nDetailed message:\r\nSystem.InvalidOperationException", message);
             Assert.EndsWith(new string('-', 60), message);
+            Assert.StartsWith("Kod {0}\r\n", StringTools.FormatErrorMessage("Kod {0}", e));
         }
     }
 }

@@ -111,6 +111,7 @@ namespace LantaRix.Tests
             Assert.True(new FileInfo(file).Length > 2 * 2 * 1024 * 1024);
 
             Assert.Equal(new TokenizerFast().CountTokens(text.ToString()), StringTools.CountTokensInFile(file));
+            using (File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
         }
 
         [Fact]

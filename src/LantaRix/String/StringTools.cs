@@ -261,8 +261,8 @@ namespace LantaRix.String
         /// </summary>
         public static string FormatErrorMessage(string message, Exception e, bool appendLineDelimiter)
         {
-            // The message is part of the format string, so braces in it are read as placeholders.
-            string s = String.Format(message + "\r\n\r\nError message:\r\n{0}", e.Message);
+            // The message is prepended as it is, so braces in it are not read as placeholders.
+            string s = message + String.Format("\r\n\r\nError message:\r\n{0}", e.Message);
             for(Exception x = e.InnerException; x != null; x = x.InnerException)
                 s += String.Format("\r\n\r\nInner exception message:\r\n{0}", x.Message);
             s += String.Format("\r\n\r\nDetailed message:\r\n{0}", e.ToString());
@@ -378,7 +378,7 @@ namespace LantaRix.String
             {
                 numTokens = 0;
                 thTokenizer = new TokenizerFast();
-                FileStream fs = new FileStream(fileName, FileMode.Open);
+                using FileStream fs = new FileStream(fileName, FileMode.Open);
                 // The file is cut into blocks of about 2 MB that end at byte 10 (newline), so no
                 // token spans two blocks. The list holds block end offsets.
                 List<long> res = FileTools.BreakFileOnDelimiters(fs, blockSize, 10);
@@ -409,7 +409,7 @@ namespace LantaRix.String
                 string text = Encoding.UTF8.GetString(buf, 0, r);
                 r = thTokenizer.CountTokens(text);
                 // The lock serializes additions to the shared total.
-                lock (thTokenizer) numTokens += r;
+                lock (this) numTokens += r;
                 return true;
             }
         }

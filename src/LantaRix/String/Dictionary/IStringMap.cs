@@ -185,9 +185,8 @@ namespace LantaRix.String.Dictionary
         /// <param name="fileName"></param>
         public void SaveWordsToText(string fileName)
         {
-            // The writer is only closed on the normal path. Words go out in id order, so line i
-            // holds the word with id i.
-            StreamWriter wr = new StreamWriter(fileName, false, Encoding.UTF8);
+            // Words go out in id order, so line i holds the word with id i.
+            using StreamWriter wr = new StreamWriter(fileName, false, Encoding.UTF8);
 
             int n = WordCount;
 

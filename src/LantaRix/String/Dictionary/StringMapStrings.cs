@@ -90,10 +90,10 @@ namespace LantaRix.String.Dictionary
         protected StringMapStrings(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
-            // Deserialized maps rebuild the dictionary with the default comparer, which is
-            // case-sensitive. They do this whatever ignoreCase was when the map was saved.
+            // Deserialized maps rebuild the dictionary with the comparer of the saved ignoreCase.
+            IsIgnoreCase = info.GetBoolean("IsIgnoreCase");
             wordList = (List<string>)info.GetValue("wordList", typeof(List<string>));
-            wordIds = new Dictionary<string, int>();
+            wordIds = new Dictionary<string, int>(IsIgnoreCase ? StringComparer.CurrentCultureIgnoreCase : StringComparer.Ordinal);
 
             // A word's id is its position in the list, which keeps the dictionary and the list as
             // inverses.
@@ -264,8 +264,8 @@ namespace LantaRix.String.Dictionary
 
             // Load word list and build the wordIds dictionary from it.
             wordList = (List<string>)bf.Deserialize(stream);
-            // Built with the default comparer, whatever IsIgnoreCase is on this instance.
-            wordIds = new Dictionary<string, int>();
+            // Built with the comparer that IsIgnoreCase sets on this instance.
+            wordIds = new Dictionary<string, int>(IsIgnoreCase ? StringComparer.CurrentCultureIgnoreCase : StringComparer.Ordinal);
 
             // Throws if the stored list holds the same word twice, and LoadData wraps that
             // failure.
@@ -287,6 +287,7 @@ namespace LantaRix.String.Dictionary
             // The base values go in first, under the key names the serialization constructor
             // reads.
             base.GetObjectData(info, context);
+            info.AddValue("IsIgnoreCase", IsIgnoreCase);
             info.AddValue("wordList", wordList);
         }
 

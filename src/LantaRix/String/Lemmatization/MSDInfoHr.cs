@@ -522,9 +522,10 @@ namespace LantaRix.String.Lemmatization
         }
 
         /// <summary>
-        /// Returns null when the tag is null, too short, or of a category that has no case. Nouns,
-        /// numerals and abbreviations read the case from character 4, and pronouns and adjectives
-        /// from character 5.
+        /// Returns null when the tag is null, too short, of a category that has no case, or holds
+        /// no listed case in its case slot, such as the '-' placeholder. Nouns, numerals and
+        /// abbreviations read the case from character 4, and pronouns and adjectives from
+        /// character 5.
         /// </summary>
         public static string GetCase(string msd)
         {
@@ -538,7 +539,7 @@ namespace LantaRix.String.Lemmatization
                 if (msd[0] == 'N' || msd[0] == 'M' || msd[0] == 'Y')
                 {
                     // N = Noun, M = Numeral, Y = Abbreviation
-                    rez = categories[msd[0]].SubCategories[3].Values[msd[4]];
+                    categories[msd[0]].SubCategories[3].Values.TryGetValue(msd[4], out rez);
                 }
             }
             if (msd.Length >= 6)
@@ -546,7 +547,7 @@ namespace LantaRix.String.Lemmatization
                 if (msd[0] == 'P' || msd[0] == 'A')
                 {
                     // P = PRONOUN, A = Adjective
-                    rez = categories[msd[0]].SubCategories[4].Values[msd[5]];
+                    categories[msd[0]].SubCategories[4].Values.TryGetValue(msd[5], out rez);
                 }
             }
 

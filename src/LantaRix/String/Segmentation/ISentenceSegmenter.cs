@@ -39,7 +39,7 @@ namespace LantaRix.String.Segmentation
             // point up to the current one.
             SentenceEndPoint endPoint = BeginSegmentText(text);
 
-            System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(outputFile);
+            using System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(outputFile);
             writer.WriteStartDocument();
             writer.WriteStartElement("segmentation");
             writer.WriteAttributeString("creationDate", DateTime.Now.ToString());
@@ -89,7 +89,7 @@ namespace LantaRix.String.Segmentation
             string text = File.ReadAllText(inputFile);
             SentenceEndPoint endPoint = BeginSegmentText(text);
 
-            StreamWriter writer = new StreamWriter(outputFile, false, Encoding.UTF8);
+            using StreamWriter writer = new StreamWriter(outputFile, false, Encoding.UTF8);
 
             int pos = 0;
             while (GetNextSentenceEndPoint(endPoint))
@@ -154,8 +154,8 @@ namespace LantaRix.String.Segmentation
         /// </summary>
         public static int CompareSegmemtations(string fileName1, string fileName2, SentenceDifferentDelegate sentenceDifferent)
         {
-            System.Xml.XmlReader r1 = System.Xml.XmlReader.Create(fileName1);
-            System.Xml.XmlReader r2 = System.Xml.XmlReader.Create(fileName2);
+            using System.Xml.XmlReader r1 = System.Xml.XmlReader.Create(fileName1);
+            using System.Xml.XmlReader r2 = System.Xml.XmlReader.Create(fileName2);
             int sentenceIdx = 1;
             int diffCount = 0;
             // After ReadElementContentAsString the reader may already be on the next s element.

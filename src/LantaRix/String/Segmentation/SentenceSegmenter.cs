@@ -236,16 +236,18 @@ namespace LantaRix.String.Segmentation
                     // A closing quote ends a sentence only if the text before it ends in . ! or ?,
                     // allowing trailing whitespace.
                     Match quoteMatch = regQuoteEndsWithPunct.Match(ep.Text, 0, offset);
-                    if (!quoteMatch.Success)
+                    // Inside open brackets the quote does not end a sentence either.
+                    if (!quoteMatch.Success || ep.bracketStack.Count > 0)
                         return false;
 
                     if (SentenceMustBeginWithCapitalLetter && !IsValidSentenceEnd(ep.Text, token.EndOffset))
                         return false;
 
                     idxEnd = token.EndOffset;
-                    // The sentence ends only if some word character lies between the previous end
-                    // and this one.
-                    return idxEnd > ep.EndPointPosition && regNotEmpty.Match(ep.Text, ep.EndPointPosition, idxEnd - ep.EndPointPosition).Success;
+                    // The sentence ends only if the external delegate accepts it and some word
+                    // character lies between the previous end and this one.
+                    return (this.SentenceEndPointCheckDelegate == null || this.SentenceEndPointCheckDelegate(idxEnd)) &&
+                        idxEnd > ep.EndPointPosition && regNotEmpty.Match(ep.Text, ep.EndPointPosition, idxEnd - ep.EndPointPosition).Success;
                 }
 
                 // opening brackets

@@ -151,9 +151,11 @@ namespace LantaRix.String.Segmentation
             string splitVersion, bool enumerateSentences)
         {
             this.BeginSegmentText(File.ReadAllText(inputFile));
+            // Each document numbers its sentences from 1.
+            SentenceCount = 0;
             Regex printableCharMatch = new Regex(@"\w");
 
-            XmlWriter writer = XmlWriter.Create(outputFile);
+            using XmlWriter writer = XmlWriter.Create(outputFile);
             writer.WriteStartDocument();
             writer.WriteStartElement("segmentation");
             writer.WriteAttributeString("split-version", splitVersion);
@@ -190,10 +192,9 @@ namespace LantaRix.String.Segmentation
                 if (SentenceCount % 13 == 0)
                     Console.Write("\rSentences processed: {0}", SentenceCount);
             }
-            // Text after the last boundary is written as a final element, without num and without
-            // invalid-character removal.
+            // Text after the last boundary is written as a final element, without num.
             if (lastBoundry < Text.Length)
-                writer.WriteElementString(sentenceTag, Text.Substring(lastBoundry));
+                writer.WriteElementString(sentenceTag, XLantaRix.RemoveInvalidXmlChars(Text.Substring(lastBoundry)));
             // Counts the trailing chunk even when it was empty.
             Console.Write("\rSentences processed: " + ++SentenceCount);
 
@@ -340,7 +341,7 @@ namespace LantaRix.String.Segmentation
                 {
                     // Punctuation followed directly by the expected closing bracket, as in ";)",
                     // is skipped.
-                    if(BracketStack.Count > 0 && curTextPos < Text.Length - 2 && Text[curTextPos + 1] == BracketStack.Peek().Bracket /*just opened a smilie so skip*/)
+                    if(BracketStack.Count > 0 && curTextPos < Text.Length - 1 && Text[curTextPos + 1] == BracketStack.Peek().Bracket /*just opened a smilie so skip*/)
                         continue;
                     if (QuoteStack.Count > 0 /* pada li unutar navodnika, ako je onda ne smije čepati */)
                         continue;
@@ -358,10 +359,10 @@ namespace LantaRix.String.Segmentation
                     bool curPuncRead = false;
                     // Runs like "?!" or "..." are consumed so the boundary lands on the last
                     // punctuation character.
-                    if (curTextPos < Text.Length - 2 && puncts.Contains(Text[curTextPos + 1]))
+                    if (curTextPos < Text.Length - 1 && puncts.Contains(Text[curTextPos + 1]))
                     {
                         curPuncRead = true;
-                        while (curTextPos < Text.Length - 2 && puncts.Contains(Text[curTextPos + 1]))
+                        while (curTextPos < Text.Length - 1 && puncts.Contains(Text[curTextPos + 1]))
                             curTextPos++;
                     }
                     // A single dot after a number, a listed abbreviation or a one-letter word
