@@ -45,7 +45,7 @@ namespace PreprocessingHR
                 {
                     StreamWriter writer = new StreamWriter(directories ? (outputPath + (linux ? "/" : "\\") + Path.GetFileName(x)) : outputPath);
                     // Each input file is read whole into memory before sentence splitting.
-                    List<SentenceInfo> sentences = SentenceSplitter.Instance.GetSentences(new StreamReader(x).ReadToEnd());
+                    List<SentenceInfo> sentences = SentenceSplitter.Instance.GetSentences(File.ReadAllText(x));
                     sentences.ForEach(s =>
                     {
                         s.Tokens.ForEach(t =>

@@ -20,7 +20,7 @@ namespace LantaRix.Tests
         [Fact]
         public void XmlSentenceSegmenterTagsSentencesInXmlOutput()
         {
-            string input = WriteFile("set.xml", "<documentSet><doc name=\"a\"><p>Prva rečenica. Druga rečenica</p></doc><note>Izvan. Dokumenta.</note></documentSet>");
+            string input = WriteFile("set.xml", "<documentSet><doc name=\"a\"><p>Prva rečenica. Druga rečenica</p><hr size=\"2\"/></doc><note>Izvan. Dokumenta.</note></documentSet>");
             string output = Path.Combine(dir, "out.xml");
             XmlSentenceSegmenter segmenter = new XmlSentenceSegmenter() { EnumerateSentences = true };
 
@@ -33,12 +33,16 @@ namespace LantaRix.Tests
             Assert.Equal("Izvan. Dokumenta.", root.Element("note").Value);
             Assert.Equal(1, segmenter.DocumentCount);
             Assert.Equal(2, segmenter.SentenceCount);
+            Assert.Equal("2", root.Descendants("hr").Single().Attribute("size").Value);
+
+            segmenter.SegmentXmlDocument(output, Path.Combine(dir, "again.xml"));
+            Assert.Equal(segmenter.SegmenterVersion, XElement.Load(Path.Combine(dir, "again.xml")).Attribute("segmenterVersion").Value);
         }
 
         [Fact]
         public void XmlSentenceSegmenterWritesSentencesOneALineInTextOutput()
         {
-            string input = WriteFile("set.xml", SetXml.Replace("<i>rečenica</i>", "rečenica"));
+            string input = WriteFile("set.xml", SetXml);
             string output = Path.Combine(dir, "out.txt");
             XmlSentenceSegmenter segmenter = new XmlSentenceSegmenter();
 
@@ -57,17 +61,19 @@ namespace LantaRix.Tests
             Assert.Equal("a<b &lt;", XLantaRix.XMLUnescape("a&lt;b &amp;lt;"));
             Assert.Equal("ab\tc", XLantaRix.RemoveInvalidXmlChars("a\u0001b\tc\uFFFE"));
             Assert.Equal("", XLantaRix.XMLEscape(null));
+            Assert.Equal("a😀b&lt;", XLantaRix.XMLEscape("a😀\uD800b<\uDC00"));
+            Assert.Equal("a😀b", XLantaRix.RemoveInvalidXmlChars("a😀\uDC00b\uD800"));
         }
 
         [Fact]
         public void RemoveTagsFromXmlKeepsTheTextOfRemovedTags()
         {
-            string input = WriteFile("in.xml", "<doc><B class=\"x\">Jako</B> <i>važno</i> i <bold>ostalo</bold></doc>");
+            string input = WriteFile("in.xml", "<doc><B class=\"x\">Jako</B> <i>važno</i><br/> i <bold>ostalo</bold><b\nid=\"1\">!</b></doc>");
             string output = Path.Combine(dir, "out.xml");
 
-            XLantaRix.RemoveTagsFromXml(input, output, new[] { "b" });
+            XLantaRix.RemoveTagsFromXml(input, output, new[] { "b", "br" });
 
-            Assert.Equal("<doc>Jako <i>važno</i> i <bold>ostalo</bold></doc>", File.ReadAllText(output));
+            Assert.Equal("<doc>Jako <i>važno</i> i <bold>ostalo</bold>!</doc>", File.ReadAllText(output));
         }
 
         [Fact]

@@ -24,7 +24,7 @@ namespace LantaRix.Xml
     }
     /// <summary>
     /// Characters outside the XML 1.0 Char range are dropped, not escaped, and an apostrophe passes
-    /// through unchanged.
+    /// through unchanged. Characters above U+FFFF are kept as their surrogate pairs.
     /// </summary>
     public static void XMLEscape(string src, StringBuilder trg)
     {
@@ -36,7 +36,7 @@ namespace LantaRix.Xml
         if (c == 0x9 || c == 0xA || c == 0xD ||
             (c >= 0x20 && c <= 0xD7FF) ||
             (c >= 0xE000 && c <= 0xFFFD) ||
-            (c >= 0x10000 && c <= 0x10FFFF))
+            char.IsSurrogatePair(src, i) || (i > 0 && char.IsSurrogatePair(src, i - 1)))
         {
           switch (src[i])
           {
@@ -72,7 +72,7 @@ namespace LantaRix.Xml
         if (c == 0x9 || c == 0xA || c == 0xD ||
             (c >= 0x20 && c <= 0xD7FF) ||
             (c >= 0xE000 && c <= 0xFFFD) ||
-            (c >= 0x10000 && c <= 0x10FFFF))
+            char.IsSurrogatePair(src, i) || (i > 0 && char.IsSurrogatePair(src, i - 1)))
         {
           sb.Append(c);
         }
@@ -120,7 +120,7 @@ namespace LantaRix.Xml
         for (int p=0; p<n;)
         {
           if (inTagName)
-            while (p < n && b[p] != ' ' && b[p] != '>') p++;
+            while (p < n && b[p] != ' ' && b[p] != '>' && b[p] != '\t' && b[p] != '\n' && b[p] != '\r') p++;
           else
             for (byte endSeparator = inTag ? (byte)'>' : (byte)'<'; p < n && b[p] != endSeparator; p++) ;
 
@@ -138,7 +138,8 @@ namespace LantaRix.Xml
               break;
             }
 
-            skipTag = tags.Contains(tagName.ToString().ToLower());
+            // The slash of a self-closing tag such as <br/> is not part of its name.
+            skipTag = tags.Contains(tagName.ToString().ToLower().TrimEnd('/'));
             // A name split across blocks had its first part left unwritten, so it is written here
             // when the tag is kept. The part in this block is still written later from startPtr.
             if (tagNameBreakedChars > 0)

@@ -92,7 +92,7 @@ namespace LantaRix.Xml
             DocumentTag = "doc";
             SkipSplitTags = new string[] {};
             // Closing or opening any of these elements flushes the buffered text, so no sentence
-            // spans across them.
+            // spans across them. In text output, other elements leave the text buffered.
             ImplicitSentenceTags = new string[] {"doc", "title", "body", "section", "p"};
             EnumerateSentences = false;
         }
@@ -162,6 +162,7 @@ namespace LantaRix.Xml
             // the whitespace branches below seldom run.
             xmlReaderSettings.IgnoreWhitespace = true;
             xmlReaderSettings.XmlResolver = null;
+            xmlReaderSettings.CloseInput = true;
             // create xml reader
             XmlReader xmlReader = XmlReader.Create(new StreamReader(inputFileName), xmlReaderSettings);
     
@@ -188,7 +189,8 @@ namespace LantaRix.Xml
             DocumentCount = 0;
             SentenceCount = 0;
             // The document tag always counts as an implicit sentence boundary, even when the
-            // configured list leaves it out. The set is built here but not consulted below.
+            // configured list leaves it out. XML output writes every element where it stands, so
+            // it flushes the text at every element.
             HashSet<string> implicitElem = new HashSet<string>(ImplicitSentenceTags);
             if (!implicitElem.Contains(DocumentTag))
                 implicitElem.Add(DocumentTag);
@@ -215,7 +217,8 @@ namespace LantaRix.Xml
                     if (!xmlReader.IsEmptyElement)
                         elementStack.Push(xmlReader.Name.ToLower());
                     //processText
-                    SplitAndWriteText(docOn);
+                    if (streamWriter == null || implicitElem.Contains(xmlReader.Name))
+                        SplitAndWriteText(docOn);
                     if (streamWriter == null)
                     {
                         if (!xmlReader.IsEmptyElement)
@@ -223,9 +226,9 @@ namespace LantaRix.Xml
                             // start new element
                             bool firstElem = (xmlReader.Depth == 0);
                             xmlWriter.WriteStartElement(xmlReader.Name); 
-                            // perform writing of element attributes (except namespace prefix attributes, except creationDate on the first element)
+                            // perform writing of element attributes (except namespace prefix attributes, except creationDate and segmenterVersion on the first element)
                             while (xmlReader.MoveToNextAttribute())
-                                if (!firstElem || xmlReader.Name != "creationDate")
+                                if (!firstElem || (xmlReader.Name != "creationDate" && xmlReader.Name != "segmenterVersion"))
                                      if (!xmlReader.Name.StartsWith("xmlns") && !xmlReader.Name.Contains(':'))
                                         xmlWriter.WriteAttributeString(xmlReader.Name, xmlReader.Value);
                             if (firstElem)
@@ -237,14 +240,17 @@ namespace LantaRix.Xml
                         }
                         else
                         {
-                            xmlWriter.WriteElementString(xmlReader.Name, ""); //nonstandard, but shouldn't happen
+                            xmlWriter.WriteStartElement(xmlReader.Name);
+                            xmlWriter.WriteAttributes(xmlReader, false);
+                            xmlWriter.WriteEndElement();
                         }
                     }
                 }
                 else if (xmlReader.NodeType == XmlNodeType.EndElement)
                 {
                     //process text
-                    SplitAndWriteText(docOn);
+                    if (streamWriter == null || implicitElem.Contains(xmlReader.Name))
+                        SplitAndWriteText(docOn);
                     // close element
                     if (streamWriter == null)
                         xmlWriter.WriteEndElement(); 
