@@ -92,8 +92,8 @@ namespace LantaRix.String.Dictionary
         {
             // Deserialized maps rebuild the dictionary with the comparer of the saved ignoreCase.
             IsIgnoreCase = info.GetBoolean("IsIgnoreCase");
+            Init();
             wordList = (List<string>)info.GetValue("wordList", typeof(List<string>));
-            wordIds = new Dictionary<string, int>(IsIgnoreCase ? StringComparer.CurrentCultureIgnoreCase : StringComparer.Ordinal);
 
             // A word's id is its position in the list, which keeps the dictionary and the list as
             // inverses.
@@ -105,8 +105,8 @@ namespace LantaRix.String.Dictionary
         #region Private methods
 
         /// <summary>
-        /// Called from the constructor and from Clear. The comparer depends on IsIgnoreCase, so
-        /// that property must be set first.
+        /// Called from the constructors, from Clear and when loading. The comparer depends on
+        /// IsIgnoreCase, so that property must be set first.
         /// </summary>
         private void Init()
         {
@@ -262,10 +262,11 @@ namespace LantaRix.String.Dictionary
             // Without the binder, the stream could name any type and have it created.
             bf.Binder = new WordListBinder();
 
-            // Load word list and build the wordIds dictionary from it.
-            wordList = (List<string>)bf.Deserialize(stream);
-            // Built with the comparer that IsIgnoreCase sets on this instance.
-            wordIds = new Dictionary<string, int>(IsIgnoreCase ? StringComparer.CurrentCultureIgnoreCase : StringComparer.Ordinal);
+            // Load word list and build the wordIds dictionary from it, with the comparer that
+            // IsIgnoreCase sets on this instance.
+            List<string> words = (List<string>)bf.Deserialize(stream);
+            Init();
+            wordList = words;
 
             // Throws if the stored list holds the same word twice, and LoadData wraps that
             // failure.
